@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Security.Principal;
+using System.Windows;
+using System.Windows.Forms;
+
+namespace EFakture_Link_RS
+  {
+  class Log
+    {
+    public static void Upis_u_log(string tekst, string userName)
+      {
+      string dllPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+      try
+        {
+        // Upis u log fajl
+ 
+        using (StreamWriter writer = new StreamWriter(@"..\log\efakture-link-rs.log", true))
+          {
+          DateTime dTime = DateTime.Now;
+          var timestamp = string.Format("{0:yyyyMMddHHmmss}", dTime);
+
+
+          string punTekst = dTime.ToString() + " " + userName + " " + tekst;
+          writer.WriteLine(punTekst);
+          writer.Close();
+          }
+
+        // Rename fajla
+
+        DateTime dTime2 = DateTime.Now;
+        dTime2 = dTime2.AddDays(-1);
+
+        string sourcePath; string destinationPath;
+        sourcePath = "" + @"..\log\efakture-link-rs.log";
+        destinationPath = "" + @"..\log\efakture-link-rs--" + dTime2.Day.ToString() + "-" + dTime2.Month.ToString() + "-" + dTime2.Year.ToString() + ".log";
+
+
+        if (!File.Exists(destinationPath))
+          {
+          File.Copy(sourcePath, destinationPath);
+          File.Delete(sourcePath);
+          }
+
+
+
+        }
+      catch (Exception ex)
+        {
+        using (StreamWriter writer = new StreamWriter(@".\\efakture-link-rs.log", true))
+          {
+          DateTime dTime = DateTime.Now;
+          var timestamp = string.Format("{0:yyyyMMddHHmmss}", dTime);
+
+          string punTekst = dTime.ToString() + " " + userName + " " + ex.Message;
+          writer.WriteLine(punTekst);
+          writer.Close();
+
+          }
+        }
+      }
+    }
+  }
