@@ -431,7 +431,7 @@ namespace EFaktureLinkRS
                                             foreach (JToken item in items)
                                             {
                                                 string itemId = item["id"]?.ToString();
-                                                if (itemId == eventId)
+                                                if (itemId == eventId || item["data"]?["documentId"]?.ToString() == eventId)
                                                 {
                                                     status = item["data"]?["status"]?.ToString();
                                                     string type = item["type"]?.ToString();

@@ -136,6 +136,7 @@ namespace EFaktureLinkRS
                     {
                         dolazneFaktureTable.Rows.Add(data.Id, data.Name);
                     }
+                    dataGridView1.DataSource = dolazneFaktureTable;
                 }
 
             }

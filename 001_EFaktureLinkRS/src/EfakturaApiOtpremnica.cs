@@ -70,7 +70,7 @@ namespace EFaktureLinkRS
                                 foreach (JToken item in items.Children())
                                 {
                                     string itemId = item["id"]?.ToString();
-                                    if (itemId == currentEotpId)
+                                    if (itemId == currentEotpId || item["data"]?["documentId"]?.ToString() == currentEotpId)
                                     {
                                         latestStatus = item["data"]?["status"]?.ToString();
                                         string type = item["type"]?.ToString();

@@ -43,7 +43,7 @@ namespace EFaktureLinkRS
         void FileCreated(object sender, FileSystemEventArgs e)
         {
             Thread.Sleep(501);
-            p = e.FullPath;
+            string p = e.FullPath;
             int loc = p.LastIndexOf(".");
             if (loc < 0)
             {

@@ -266,8 +266,8 @@ namespace EFaktureLinkRS
                             string litraza = "";
                             
                             // This field order differs from the invoice ARTIKAL line. Quantity
-                            // comes before the unit of measure here, while the header comment
-                            // written below lists JM before KOLICINA. Every field is followed by
+                            // comes before the unit of measure here, as the header comment
+                            // written below lists KOLICINA before JM. Every field is followed by
                             // "; ", and the line ends with a trailing ";".
                             string artiklData = $"ARTIKAL; {rb}; {actCode}; {quantity}; {unitMeasure}; {name}; {categoria}; {akciznoPakovanje}; {sifraBranda}; {barcode}; {litraza};";
                             artikli.Add(artiklData);
@@ -538,7 +538,7 @@ namespace EFaktureLinkRS
                     writer.WriteLine();
 
                     // ARTIKAL - Uključi sve artikle iz TXT fajla
-                    writer.WriteLine("#ARTIKAL; 1 RB; 2 PRODAJNA SIFRA ARTIKLA; 3 JM; 4 KOLICINA; 5 NAZIV; 6 KATEGORIJA AKCIZE; 7 TIP PAKOVANJA; 8 SIFRA BRANDA DUVANSKOG PROIZVODA; 9 BARKOD; 10 DODATNO");
+                    writer.WriteLine("#ARTIKAL; 1 RB; 2 PRODAJNA SIFRA ARTIKLA; 3 KOLICINA; 4 JM; 5 NAZIV; 6 KATEGORIJA AKCIZE; 7 TIP PAKOVANJA; 8 SIFRA BRANDA DUVANSKOG PROIZVODA; 9 BARKOD; 10 DODATNO");
                     writer.WriteLine("#AKCIZNA ROBA: Kategorija akcize (kolona 6) moze biti: DUVAN, KAFA, ALKOHOL, NAFTA, NIKOTIN");
                     writer.WriteLine("#  - DUVAN: TIP_PAKOVANJA (kolona 7) = PAKLICA, BOKS, MASTERKEJS, PALETA; SIFRA_ROBNE_MARKE (kolona 8)");
                     writer.WriteLine("#  - KAFA: GRAMAZA (kolona 7) = decimalna vrednost");

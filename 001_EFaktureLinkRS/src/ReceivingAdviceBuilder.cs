@@ -40,7 +40,7 @@ namespace EFaktureLinkRS
                 }
                 
                 // Ukloni BOM ako postoji
-                if (validatedXml.StartsWith("\uFEFF"))
+                if (validatedXml.StartsWith("\uFEFF", StringComparison.Ordinal))
                 {
                     validatedXml = validatedXml.Substring(1);
                     Log.Upis_u_log("BOM (Byte Order Mark) uklonjen iz XML-a", "PRIJEMNICA: ");
@@ -525,7 +525,7 @@ namespace EFaktureLinkRS
                 string fileName = receiptAdvice.ID.Value.Replace("/", "-").Replace("\\", "-") + ".xml";
 
                 // Pošalji ReceiptAdvice
-                HttpResponseMessage response = api.PosaljiReceiptAdviceXml(xmlContent, fileName, null, 3);
+                HttpResponseMessage response = api.PosaljiApplicationResponseXml(xmlContent, fileName, null, 3);
 
                 // A null response is treated as failure and returned as null to the caller.
                 if (response != null && response.IsSuccessStatusCode)
