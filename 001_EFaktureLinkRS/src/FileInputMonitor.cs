@@ -9,7 +9,7 @@ namespace EFaktureLinkRS
     public class FileInputMonitor
     {
         FileSystemWatcher fileSystemWatcher;
-        string p,IDlogovanja;
+        string IDlogovanja;
         NotifyIcon notifyIcon1;
 
         public FileInputMonitor(string folderToWatchFor, string idLogovanja, NotifyIcon notifyIcon1)
