@@ -4,7 +4,7 @@
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd)
 bash "$root/stubs/server/start.sh" || exit 1
-MONO_IOMAP=all xvfb-run -a dotnet test "$root/tests/EFaktureLinkRS.Tests"
+MONO_IOMAP=all timeout 1800 xvfb-run -a dotnet test "$root/tests/EFaktureLinkRS.Tests"
 rc=$?
 bash "$root/stubs/server/stop.sh"
 exit $rc

@@ -186,11 +186,16 @@ namespace EFaktureLinkRS
             }
         }
 
+        // Balon poruka se prikazuje na niti glavnog prozora; obrade fajlova teku na nitima FileSystemWatcher-a
         internal static void Balon(NotifyIcon notifyIcon1, string poruka, bool uspeh)
         {
             try
             {
-                notifyIcon1?.ShowBalloonTip(5000, "eFakture Link RS", poruka, uspeh ? ToolTipIcon.Info : ToolTipIcon.Error);
+                Form glavni = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+                if (notifyIcon1 != null && glavni != null && glavni.IsHandleCreated)
+                {
+                    glavni.BeginInvoke(new Action(() => notifyIcon1.ShowBalloonTip(5000, "eFakture Link RS", poruka, uspeh ? ToolTipIcon.Info : ToolTipIcon.Error)));
+                }
             }
             catch (Exception ex)
             {
@@ -433,19 +438,28 @@ namespace EFaktureLinkRS
         #endregion
 
         #region Upiti
+        // .in i .ino komanda je jedan JSON objekat oblika Komanda; neispravan fajl dobija izvestaj o gresci
+        internal static Komanda UcitajKomandu(NotifyIcon notifyIcon1, string fileName)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<Komanda>(File.ReadAllText(fileName, Encoding.UTF8)) ?? throw new Exception("Fajl je prazan.");
+            }
+            catch (Exception ex)
+            {
+                UpisOutFajla(fileName, "ERROR", "Neispravan " + Path.GetExtension(fileName).TrimStart('.').ToUpperInvariant() + " fajl: " + ex.Message, "", "");
+                Balon(notifyIcon1, "Upit " + Path.GetFileName(fileName) + " nije ispravan!", false);
+                return null;
+            }
+        }
+
         // .in komanda: STATUS izlazne fakture ili PROMENE ulaznih faktura na dan
         public static void UpitUSistemEFaktura(NotifyIcon notifyIcon1, string IDlogovanja, bool rucno, string fileName)
         {
             Log.Upis_u_log("Obrada upita: " + fileName, IDlogovanja);
-            Komanda komanda;
-            try
+            Komanda komanda = UcitajKomandu(notifyIcon1, fileName);
+            if (komanda == null)
             {
-                komanda = JsonConvert.DeserializeObject<Komanda>(File.ReadAllText(fileName, Encoding.UTF8));
-            }
-            catch (Exception ex)
-            {
-                UpisOutFajla(fileName, "ERROR", "Neispravan IN fajl: " + ex.Message, "", "");
-                Balon(notifyIcon1, "Upit " + Path.GetFileName(fileName) + " nije ispravan!", false);
                 return;
             }
             string pib = komanda.PIB ?? "";

@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using EFaktureLinkRS.Helpers;
 using EFaktureLinkRS.Models;
 using EFaktureLinkRS.XmlBuilders;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UblSharp;
 using UblSharp.CommonAggregateComponents;
@@ -230,15 +229,9 @@ namespace EFaktureLinkRS
         public static void UpitUSistemEOtpremnica(NotifyIcon notifyIcon1, string IDlogovanja, bool rucno, string fileName)
         {
             Log.Upis_u_log("Obrada eOtpremnica upita: " + fileName, IDlogovanja);
-            Komanda komanda;
-            try
+            Komanda komanda = Class1.UcitajKomandu(notifyIcon1, fileName);
+            if (komanda == null)
             {
-                komanda = JsonConvert.DeserializeObject<Komanda>(File.ReadAllText(fileName, Encoding.UTF8));
-            }
-            catch (Exception ex)
-            {
-                Class1.UpisOutFajla(fileName, "ERROR", "Neispravan INO fajl: " + ex.Message, "", "");
-                Class1.Balon(notifyIcon1, "Upit " + Path.GetFileName(fileName) + " nije ispravan!", false);
                 return;
             }
             string pib = komanda.PIB ?? "";

@@ -24,11 +24,11 @@ namespace EFaktureLinkRS.Tests
             radni.CekajOut("df-1", "BROJ FAKTURE: DF-1");
             radni.CekajOut("df-2", "BROJ FAKTURE: DF-2");
 
-            using (DolazneFakture ekran = new DolazneFakture())
-            {
-                typeof(DolazneFakture).GetMethod("ProveraParallelDolazneFakture", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(ekran, new object[] { DateTime.Today.AddDays(-1), DateTime.Today, "202020202" });
-            }
+            // The screen is made on the window thread; the sync runs beside it, as in the screen's BackgroundWorker.
+            DolazneFakture ekran = radni.NaEkranu(() => new DolazneFakture());
+            typeof(DolazneFakture).GetMethod("ProveraParallelDolazneFakture", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(ekran, new object[] { DateTime.Today.AddDays(-1), DateTime.Today, "202020202" });
+            radni.NaEkranu(() => { ekran.Dispose(); return true; });
 
             string ulazni = radni.Putanja("arhiva", "ulazni", "202020202");
             string[] xml = Directory.GetFiles(Path.Combine(ulazni, "xml"), "*.xml").Select(Path.GetFileName).ToArray();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace EFaktureLinkRS.Tests
@@ -14,13 +15,14 @@ namespace EFaktureLinkRS.Tests
     /// <summary>
     /// A working folder in the temp directory, laid out like the repository's radni/ (parametri, primeri
     /// and bin as the working directory), started the way Program.Main starts it: GlavniMeni.Pokretanje,
-    /// then the main window, whose FileInputMonitor watches ..\slanje. Tests drop input files there
-    /// and read the .out reports, against the stand-in server that tests/run.sh starts.
+    /// then the main window running its message loop on its own thread, whose FileInputMonitor watches
+    /// ..\slanje. Tests drop input files there and read the .out reports, against the stand-in server
+    /// that tests/run.sh starts.
     /// </summary>
     public class Radni : IDisposable
     {
         public string Koren { get; }
-        internal GlavniMeni Meni { get; }
+        internal GlavniMeni Meni { get; private set; }
         private Tuple<string, string> otpremnica;
 
         public Radni()
@@ -42,8 +44,22 @@ namespace EFaktureLinkRS.Tests
             Directory.CreateDirectory(Path.Combine(Koren, "bin"));
             Directory.SetCurrentDirectory(Path.Combine(Koren, "bin"));
             GlavniMeni.Pokretanje();
-            Meni = new GlavniMeni();
+            using (ManualResetEventSlim otvoren = new ManualResetEventSlim())
+            {
+                Thread ui = new Thread(() =>
+                {
+                    Meni = new GlavniMeni();
+                    Meni.Shown += (s, e) => otvoren.Set();
+                    Application.Run(Meni);
+                }) { IsBackground = true };
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                otvoren.Wait();
+            }
         }
+
+        // Runs on the main window's thread, as the window's own event handlers do
+        internal T NaEkranu<T>(Func<T> posao) => (T)Meni.Invoke(posao);
 
         public string Putanja(params string[] delovi) => Path.Combine(new[] { Koren }.Concat(delovi).ToArray());
 
@@ -99,7 +115,7 @@ namespace EFaktureLinkRS.Tests
 
         public void Dispose()
         {
-            Meni.Dispose();
+            Meni.Invoke(new Action(Meni.Close));
         }
     }
 }
