@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Starts the stand-in server (SEF, eOtpremnica, licence hosts, api.example.com) on 127.0.0.1:443:
-# makes a local CA and a server certificate for those names, trusts the CA system-wide (Mono's
-# store follows update-ca-certificates), maps the names to this machine in /etc/hosts, builds and
-# starts the server in the background and waits until it answers. Its PID is left in .run/server.pid.
+# makes a local CA and a server certificate for those names, trusts the CA system-wide and in Mono's
+# store (cert-sync once more: Mono's hook drops a changed CA of the same name and does not add it),
+# maps the names to this machine in /etc/hosts, builds and starts the server in the background and
+# waits until it answers. Its PID is left in .run/server.pid.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 run="$here/.run"
@@ -19,6 +20,7 @@ if [ ! -f "$run/server.crt" ]; then
 fi
 cp "$run/ca.crt" /usr/local/share/ca-certificates/efakturelinkrs-stand-in.crt
 update-ca-certificates >/dev/null 2>&1
+! command -v cert-sync >/dev/null || cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
 for n in $names; do
   grep -qE "^127\.0\.0\.1[[:space:]].*[[:space:]]$n([[:space:]]|$)" /etc/hosts || echo "127.0.0.1 $n" >> /etc/hosts
 done
