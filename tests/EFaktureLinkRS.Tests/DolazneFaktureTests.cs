@@ -40,7 +40,7 @@ namespace EFaktureLinkRS.Tests
             });
 
             DataGridView grid = (DataGridView)ekran.Controls["dataGridView1"];
-            string[] redovi = Cekaj(() =>
+            Cekaj(() =>
             {
                 string[] imena = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value as string).ToArray();
                 return imena.Any(i => i == "DF-1 (101010101 -> 202020202)") && imena.Any(i => i == "DF-2 (101010101 -> 202020202)") ? imena : null;
