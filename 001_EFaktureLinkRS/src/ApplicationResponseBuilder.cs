@@ -167,11 +167,12 @@ namespace EFaktureLinkRS
                 OmitXmlDeclaration = false
             };
 
-            using (var sw = new StringWriter())
-            using (var xw = XmlWriter.Create(sw, settings))
+            using (var ms = new MemoryStream())
+            using (var xw = XmlWriter.Create(ms, settings))
             {
                 serializer.Serialize(xw, applicationResponse);
-                return sw.ToString();
+                xw.Flush();
+                return settings.Encoding.GetString(ms.ToArray());
             }
         }
 
@@ -445,6 +446,7 @@ namespace EFaktureLinkRS
                                                     else if (type != null && type.IndexOf("Pending", StringComparison.OrdinalIgnoreCase) >= 0)
                                                     {
                                                         // Type contains Pending but status might be different - continue monitoring
+                                                        status = null;
                                                         break; // Break inner loop to continue outer loop
                                                     }
                                                     else
@@ -505,9 +507,9 @@ namespace EFaktureLinkRS
         {
             // Get current date and time in ISO format
             var now = DateTime.UtcNow;
-            string startDate = now.ToString("yyyy-MM-dd");
+            string startDate = now.ToLocalTime().ToString("yyyy-MM-dd");
             
-            // Format time with timezone offset (e.g., +02:00 or +01:00)
+            // Format time with timezone offset (e.g., +02:00 or +01:00); the date above is the same local day
             var localNow = now.ToLocalTime();
             string startTime = localNow.ToString("HH:mm:sszzz");
             

@@ -23,6 +23,8 @@ namespace EFaktureLinkRS
             BarKod = barKod;
             NazivArtikla = duzinaNazivaArtikla > 0 && nazivArtikla.Length > duzinaNazivaArtikla ? nazivArtikla.Substring(0, duzinaNazivaArtikla) : nazivArtikla;
             opisJediniceMereDomaci = opisJediniceMereDomaci.Trim();
+            string zadataJedinicaMere = opisJediniceMereDomaci;
+            OpisJediniceMereDomaci = zadataJedinicaMere; // a unit none of the patterns below names (e.g. an international code) stays as given
             opisJediniceMereDomaci = opisJediniceMereDomaci.ToLowerInvariant();
             if (((opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("g") >= 0) || (opisJediniceMereDomaci.IndexOf("gr") >= 0)))
             {
@@ -32,7 +34,7 @@ namespace EFaktureLinkRS
             {
                 OpisJediniceMereDomaci = "MTR";
             }
-            if ((opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("M") >= 0))
+            if ((zadataJedinicaMere.Length == 1 && zadataJedinicaMere.IndexOf("M") >= 0))
             {
                 OpisJediniceMereDomaci = "MON";
             }

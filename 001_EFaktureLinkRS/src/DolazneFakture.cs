@@ -73,6 +73,7 @@ namespace EFaktureLinkRS
                 {
                     startDate = DateTime.Now;
                     endDate = DateTime.Now;
+                    return;
                 }
             }
 
@@ -221,6 +222,7 @@ namespace EFaktureLinkRS
                 catch (Exception e)
                 {
                     Log.Upis_u_log("Greška pri sinhronizaciji 5:" + e.Message, "");
+                    throw;
                 }
                 finally
                 {
@@ -535,13 +537,14 @@ namespace EFaktureLinkRS
                                 {
                                     Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + Filename + " " + e.Message, "Dolazne fakture modul");
                                     string timestamp = Vreme.Year.ToString() + "-" + Vreme.Month.ToString() + "-" + Vreme.Day.ToString() + "-" + Vreme.Hour.ToString() + "-" + Vreme.Minute.ToString() + "-" + Vreme.Second.ToString() + "-" + Vreme.Millisecond.ToString();
-                                    string TmpFileName = Filename.Substring(0, Filename.LastIndexOf("\\")) + timestamp + ".xml";
-                                    string tmpFileNameO = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\")) + timestamp + ".xml";
+                                    string TmpFileName = Filename.Substring(0, Filename.LastIndexOf("\\") + 1) + timestamp + ".xml";
+                                    string tmpFileNameO = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\") + 1) + timestamp + ".xml";
                                     try
                                     {
                                         Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + Filename + " " + e.Message, "Dolazne fakture modul");
                                         File.WriteAllBytes(TmpFileName, fajl);
-                                        File.WriteAllBytes(tmpFileName2, fajl); //sef arhiva
+                                        File.WriteAllBytes(tmpFileNameO, fajl); //sef arhiva
+                                        Filename = TmpFileName;
                                     }
                                     catch (Exception f)
                                     {
@@ -1010,13 +1013,14 @@ namespace EFaktureLinkRS
                                 {
                                     Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + Filename + " " + e.Message, "Dolazne fakture modul");
                                     string timestamp = Vreme.Year.ToString() + "-" + Vreme.Month.ToString() + "-" + Vreme.Day.ToString() + "-" + Vreme.Hour.ToString() + "-" + Vreme.Minute.ToString() + "-" + Vreme.Second.ToString() + "-" + Vreme.Millisecond.ToString();
-                                    string TmpFileName = Filename.Substring(0, Filename.LastIndexOf("\\")) + timestamp + ".xml";
-                                    string tmpFileNameO = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\")) + timestamp + ".xml";
+                                    string TmpFileName = Filename.Substring(0, Filename.LastIndexOf("\\") + 1) + timestamp + ".xml";
+                                    string tmpFileNameO = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\") + 1) + timestamp + ".xml";
                                     try
                                     {
                                         Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + Filename + " " + e.Message, "Dolazne fakture modul");
                                         File.WriteAllBytes(TmpFileName, fajl);
-                                        File.WriteAllBytes(tmpFileName2, fajl);
+                                        File.WriteAllBytes(tmpFileNameO, fajl);
+                                        Filename = TmpFileName;
                                     }
                                     catch (Exception f)
                                     {
@@ -1735,14 +1739,15 @@ namespace EFaktureLinkRS
                             {
                                 string timestamp = Vreme.Year.ToString() + "-" + Vreme.Month.ToString() + "-" + Vreme.Day.ToString() + "-" + Vreme.Hour.ToString() + "-" + Vreme.Minute.ToString() + "-" + Vreme.Second.ToString() + "-" + Vreme.Millisecond.ToString();
 
-                                string tpmFilename = Filename.Substring(0, Filename.LastIndexOf("\\")) + timestamp + ".xml";
-                                string tpmFilename2 = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\")) + timestamp + ".xml";
+                                string tpmFilename = Filename.Substring(0, Filename.LastIndexOf("\\") + 1) + timestamp + ".xml";
+                                string tpmFilename2 = tmpFileName2.Substring(0, tmpFileName2.LastIndexOf("\\") + 1) + timestamp + ".xml";
 
                                 try
                                 {
                                     Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + Filename + " " + e.Message, "Dolazne fakture modul");
                                     File.WriteAllBytes(tpmFilename, fajl);
                                     File.WriteAllBytes(tpmFilename2, fajl);
+                                    Filename = tpmFilename;
                                 }catch(Exception f)
                                 {
                                     Log.Upis_u_log("Fajl ima nepodržane karaktere u nazivu! " + tpmFilename + " " + f.Message, "Dolazne fakture modul");
@@ -1764,12 +1769,20 @@ namespace EFaktureLinkRS
                             string pattern = "<[Ii]nvoice[^>]*>(.*?)<[/]?[Ii]nvoice[^>]*>";
                             MatchCollection t1 = Regex.Matches(razdvojeneLinije.ToString(), pattern);
 
-                            using (StringReader stringReader = new StringReader(razdvojeneLinije))
+                            try
                             {
-                                UblSharp.InvoiceType invoice = UblDocument.Load<UblSharp.InvoiceType>(stringReader);
-                                string invoiceNumber = invoice.ID.Value;
-                                DateTimeOffset issueDate = invoice.IssueDate.Value;
+                                using (StringReader stringReader = new StringReader(razdvojeneLinije))
+                                {
+                                    UblSharp.InvoiceType invoice = UblDocument.Load<UblSharp.InvoiceType>(stringReader);
+                                    string invoiceNumber = invoice.ID.Value;
+                                    DateTimeOffset issueDate = invoice.IssueDate.Value;
 
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                // Nothing below uses the parsed invoice: a document it can't read (e.g. an envelope) is still archived
+                                Log.Upis_u_log("Fajl nije čitljiv kao UBL faktura: " + Filename + " " + e.Message, "Dolazne fakture modul");
                             }
                             string[] ftext = System.IO.File.ReadAllLines(Filename);
                             int brojacPDF = 0;

@@ -294,8 +294,16 @@ namespace EFaktureLinkRS
                         }
 
                         Log.Upis_u_log("Otpremnica uspešno poslata preko API-ja.", "API POZIV: ");
-                        outFileLogEOtpremnica("Otpremnica poslata uspešno.", documentNameXml, response, otp,
-                            isProdukcija ? "PRODUKCIJA" : "DEMO", statusCheckResult, eotpId);
+                        try
+                        {
+                            outFileLogEOtpremnica("Otpremnica poslata uspešno.", documentNameXml, response, otp,
+                                isProdukcija ? "PRODUKCIJA" : "DEMO", statusCheckResult, eotpId);
+                        }
+                        catch (Exception ex)
+                        {
+                            // The document is accepted: a report that can't be written must not send it again
+                            Log.Upis_u_log("Greška pri upisu OUT fajla: " + ex.Message, "API POZIV: ");
+                        }
                         return response;
                     }
                     else
@@ -442,8 +450,16 @@ namespace EFaktureLinkRS
                         }
 
                         Log.Upis_u_log("Otpremnica uspešno poslata preko API-ja.", "API POZIV: ");
-                        outFileLogEOtpremnicaXML("Otpremnica poslata uspešno.", documentNameXml, response, otpXML,
-                            isProdukcija ? "PRODUKCIJA" : "DEMO", statusCheckResult, eotpId);
+                        try
+                        {
+                            outFileLogEOtpremnicaXML("Otpremnica poslata uspešno.", documentNameXml, response, otpXML,
+                                isProdukcija ? "PRODUKCIJA" : "DEMO", statusCheckResult, eotpId);
+                        }
+                        catch (Exception ex)
+                        {
+                            // The document is accepted: a report that can't be written must not send it again
+                            Log.Upis_u_log("Greška pri upisu OUT fajla: " + ex.Message, "API POZIV: ");
+                        }
                         return response;
                     }
                     else
@@ -943,7 +959,7 @@ namespace EFaktureLinkRS
         }
 
         /// <summary>
-        /// Fall back to searching any PartyTaxScheme CompanyID for an 8-digit PIB
+        /// Fall back to searching any PartyTaxScheme CompanyID for a 9-digit PIB
         /// </summary>
         private static string ExtractPibFallback(XDocument doc)
         {
@@ -958,11 +974,11 @@ namespace EFaktureLinkRS
             {
                 string checkPib = rawPib;
                 // Handle format with RS prefix
-                if (checkPib.StartsWith("RS", StringComparison.OrdinalIgnoreCase) && checkPib.Length == 10)
+                if (checkPib.StartsWith("RS", StringComparison.OrdinalIgnoreCase) && checkPib.Length == 11)
                 {
-                    checkPib = checkPib.Substring(2); // Extract 8-digit PIB
+                    checkPib = checkPib.Substring(2); // Extract 9-digit PIB
                 }
-                return checkPib.Length == 8 && long.TryParse(checkPib, out _);
+                return checkPib.Length == 9 && long.TryParse(checkPib, out _);
             });
 
             // Return the found PIB or empty
@@ -1032,7 +1048,7 @@ namespace EFaktureLinkRS
 
                     if (response1.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        rawResponse = "OK{\"EOtpId\":" + (string)otp.UUID + "}";
+                        rawResponse = "OK{\"EOtpId\":\"" + (string)otp.UUID + "\"}";
                     }
 
                     if (rawResponse.Length > 1003)
@@ -1086,7 +1102,7 @@ namespace EFaktureLinkRS
                         // Check if it's actually JSON (starts with { or [)
                         if (trimmedResult.StartsWith("{") || trimmedResult.StartsWith("["))
                         {
-                            status = ParseStatusJsonResponse(statusCheckResult, null);
+                            status = ParseStatusJsonResponse(statusCheckResult, eotpId);
                             if (status != null && !string.IsNullOrEmpty(status.Status))
                             {
                                 statusValue = status.Status;
@@ -1242,7 +1258,7 @@ namespace EFaktureLinkRS
                     if (response1.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         // Use template UUID as EOT ID (not timestamp requestId)
-                        string templateUuid = ExtractUuidFromXml(otpXML);
+                        string templateUuid = otpXML.TrimStart().StartsWith("<") ? ExtractUuidFromXml(otpXML) : eotpId;
                         rawResponse = "OK{\"EOtpId\":\"" + templateUuid + "\"}";
                     }
 
@@ -1313,7 +1329,7 @@ namespace EFaktureLinkRS
                         // Check if it's actually JSON (starts with { or [)
                         if (trimmedResult.StartsWith("{") || trimmedResult.StartsWith("["))
                         {
-                            status = ParseStatusJsonResponse(statusCheckResult, null);
+                            status = ParseStatusJsonResponse(statusCheckResult, eotpId);
                             if (status != null && !string.IsNullOrEmpty(status.Status))
                             {
                                 statusValue = status.Status;
@@ -1421,7 +1437,7 @@ namespace EFaktureLinkRS
                 
                 // First, check if this is a DIRECT document response (e.g., from /despatch-advices/{id} endpoint)
                 // There status is a direct property, NOT inside items array
-                if (jsonObj["status"] != null)
+                if (jsonObj["status"] != null && jsonObj["items"] == null)
                 {
                     StatusResponse result = new StatusResponse
                     {
@@ -1444,11 +1460,11 @@ namespace EFaktureLinkRS
 
                 JToken matchingItem = null;
 
-                // Find the item with matching requestId, or the latest one
+                // Find the item with matching requestId (or event / document id), or the latest one
                 foreach (JToken item in itemsArray.Children())
                 {
                     string itemRequestId = item["requestId"]?.ToString();
-                    if (!string.IsNullOrEmpty(itemRequestId) && itemRequestId == requestIdToFind)
+                    if (!string.IsNullOrEmpty(requestIdToFind) && (itemRequestId == requestIdToFind || item["id"]?.ToString() == requestIdToFind || item["data"]?["documentId"]?.ToString() == requestIdToFind))
                     {
                         matchingItem = item;
                         break;

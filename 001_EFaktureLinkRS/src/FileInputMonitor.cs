@@ -11,11 +11,12 @@ namespace EFaktureLinkRS
         FileSystemWatcher fileSystemWatcher;
         string IDlogovanja;
         NotifyIcon notifyIcon1;
+        CultureInfo culture;
 
         public FileInputMonitor(string folderToWatchFor, string idLogovanja, NotifyIcon notifyIcon1)
         {
 
-            CultureInfo culture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            culture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             culture.NumberFormat.NumberDecimalSeparator = ".";
             culture.NumberFormat.CurrencyDecimalSeparator = ".";
             culture.NumberFormat.PercentDecimalSeparator = ".";
@@ -43,6 +44,7 @@ namespace EFaktureLinkRS
         void FileCreated(object sender, FileSystemEventArgs e)
         {
             Thread.Sleep(501);
+            Thread.CurrentThread.CurrentCulture = culture;
             string p = e.FullPath;
             int loc = p.LastIndexOf(".");
             if (loc < 0)
@@ -58,7 +60,7 @@ namespace EFaktureLinkRS
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("in") || (p.Substring(loc)).Contains("IN"))
+            else if (p.Substring(loc) == ".in" || p.Substring(loc) == ".IN")
             {
                 ProcessFile(p, notifyIcon1);
             }

@@ -46,6 +46,7 @@ namespace EFaktureLinkRS
                 string inFile1Write3 =  "..\\admin\\glfmu32.dll";
                 TextReader kljuc23AA3 = new StreamReader("..\\kljuc\\kljuc.key");
                 string p23KAA23Keys3 = kljuc23AA3.ReadLine();
+                kljuc23AA3.Close();
 
                 string temString1 = "";
                 temString1 = p23KAA23Keys3.Substring(7, 1);
@@ -82,6 +83,10 @@ namespace EFaktureLinkRS
                 string dateStampss = string.Format("{0:yyyyMMddHHmmss}", currDate);
                 string izvString = currDate.ToString() + " " + korisnik + " fajl sa kljucem je ostecen ili obrisan";
                 Log.Upis_u_log(izvString, korisnik);
+                if (key12.Length < 8)
+                {
+                    return; // without the whole key the users file is left as it is
+                }
 
             }
 
@@ -154,6 +159,7 @@ namespace EFaktureLinkRS
                 string inFile1 =  "..\\admin\\glfmu32.dll";
                 TextReader kljuc23 = new StreamReader("..\\kljuc\\kljuc.key");
                 string p23KAA23Keys = kljuc23.ReadLine();
+                kljuc23.Close();
 
                 string temString = "";
                 temString = p23KAA23Keys.Substring(7, 1);
@@ -229,6 +235,16 @@ namespace EFaktureLinkRS
             string manje = GlavniMeni.disk;
             try
             {
+                // The log up to yesterday is archived before today's first entry is written
+                DateTime today;
+                today = DateTime.Now;
+                today = today.AddDays(-1);
+                string waterFile = ("..\\log\\efakture-link-rs" + "--" + today.Day.ToString() + "-" + today.Month.ToString() + "-" + today.Year.ToString() + ".log");
+                if (!File.Exists(waterFile) && File.Exists("..\\log\\efakture-link-rs.log") && File.GetLastWriteTime("..\\log\\efakture-link-rs.log").Date < DateTime.Today)
+                {
+                    File.Copy( "..\\log\\efakture-link-rs.log", waterFile);
+                    File.Delete( "..\\log\\efakture-link-rs.log");
+                }
                 using (System.IO.StreamWriter outFile = new System.IO.StreamWriter("..\\log\\efakture-link-rs.log", true))
                 {
                     DateTime currDate = DateTime.Now;
@@ -236,15 +252,6 @@ namespace EFaktureLinkRS
                     string izvString = currDate.ToString() + " " + userName + " " + tekst;
                     outFile.WriteLine(izvString);
                     outFile.Close();
-                }
-                DateTime today;
-                today = DateTime.Now;
-                today = today.AddDays(-1);
-                string waterFile = ("..\\log\\efakture-link-rs" + "--" + today.Day.ToString() + "-" + today.Month.ToString() + "-" + today.Year.ToString() + ".log");
-                if (!File.Exists(waterFile))
-                {
-                    File.Copy( "..\\log\\efakture-link-rs.log", waterFile);
-                    File.Delete( "..\\log\\efakture-link-rs.log");
                 }
             }
             catch (Exception exc)
@@ -270,6 +277,7 @@ namespace EFaktureLinkRS
                 TextReader kljuc22 = new StreamReader( "..\\kljuc\\kljuc.key");
 
                 string p = kljuc22.ReadLine();
+                kljuc22.Close();
                 string temp = "";
 
                 temp = p.Substring(7, 1);

@@ -148,11 +148,10 @@ namespace EFaktureLinkRS
                 receiptAdvice.ID = new IdentifierType { Value = receiptAdviceID };
                 
                 // Datum i vreme prijema - podrazumevano trenutno UTC vreme
-                receiptAdvice.IssueDate = receivingDate ?? DateTime.UtcNow.ToString("yyyy-MM-dd");
-                // Date and time are taken from two separate UtcNow reads, so around midnight UTC
-                // they can belong to different days; Shipment.Delivery below reads the clock again
-                // and may differ by the same margin.
-                receiptAdvice.IssueTime = receivingTime ?? DateTime.UtcNow.ToString("HH:mm:ss");
+                DateTime sada = DateTime.UtcNow;
+                receiptAdvice.IssueDate = receivingDate ?? sada.ToString("yyyy-MM-dd");
+                // Date and time come from one UtcNow read, which Shipment.Delivery below uses too
+                receiptAdvice.IssueTime = receivingTime ?? sada.ToString("HH:mm:ss");
                 receiptAdvice.ReceiptAdviceTypeCode = new CodeType { Value = "Ext" };
 
                 // IdentifierType is interpolated directly here, so the log shows whatever its
@@ -205,8 +204,8 @@ namespace EFaktureLinkRS
                     ID = new IdentifierType { Value = originalDespatchId ?? "SHIP-001" },
                     Delivery = new DeliveryType
                     {
-                        ActualDeliveryDate = receivingDate ?? DateTime.UtcNow.ToString("yyyy-MM-dd"),
-                        ActualDeliveryTime = receivingTime ?? DateTime.UtcNow.ToString("HH:mm:ss")
+                        ActualDeliveryDate = receivingDate ?? sada.ToString("yyyy-MM-dd"),
+                        ActualDeliveryTime = receivingTime ?? sada.ToString("HH:mm:ss")
                     },
                     ShipmentStage = new List<ShipmentStageType>
                     {

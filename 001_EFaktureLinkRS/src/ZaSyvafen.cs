@@ -352,7 +352,7 @@ namespace EFaktureLinkRS
             izlaz = izlaz.Replace("Џ", "DZ");
 
 
-            izlaz = izlaz.Substring(0, zaZamenu.Length);
+            izlaz = izlaz.Substring(0, Math.Max(zaZamenu.Length, izlaz.TrimEnd().Length)); // keeps the width, drops only trailing padding
             return izlaz;
         }
 

@@ -15,6 +15,22 @@ namespace EFakture_Link_RS
       string dllPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
       try
         {
+        // Rename fajla: the log up to yesterday is archived before today's first entry is written
+
+        DateTime dTime2 = DateTime.Now;
+        dTime2 = dTime2.AddDays(-1);
+
+        string sourcePath; string destinationPath;
+        sourcePath = "" + @"..\log\efakture-link-rs.log";
+        destinationPath = "" + @"..\log\efakture-link-rs--" + dTime2.Day.ToString() + "-" + dTime2.Month.ToString() + "-" + dTime2.Year.ToString() + ".log";
+
+
+        if (!File.Exists(destinationPath) && File.Exists(sourcePath) && File.GetLastWriteTime(sourcePath).Date < DateTime.Today)
+          {
+          File.Copy(sourcePath, destinationPath);
+          File.Delete(sourcePath);
+          }
+
         // Upis u log fajl
  
         using (StreamWriter writer = new StreamWriter(@"..\log\efakture-link-rs.log", true))
@@ -26,22 +42,6 @@ namespace EFakture_Link_RS
           string punTekst = dTime.ToString() + " " + userName + " " + tekst;
           writer.WriteLine(punTekst);
           writer.Close();
-          }
-
-        // Rename fajla
-
-        DateTime dTime2 = DateTime.Now;
-        dTime2 = dTime2.AddDays(-1);
-
-        string sourcePath; string destinationPath;
-        sourcePath = "" + @"..\log\efakture-link-rs.log";
-        destinationPath = "" + @"..\log\efakture-link-rs--" + dTime2.Day.ToString() + "-" + dTime2.Month.ToString() + "-" + dTime2.Year.ToString() + ".log";
-
-
-        if (!File.Exists(destinationPath))
-          {
-          File.Copy(sourcePath, destinationPath);
-          File.Delete(sourcePath);
           }
 
 

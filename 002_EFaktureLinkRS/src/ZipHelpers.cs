@@ -38,7 +38,7 @@ namespace EFakture_Link_RS
     public static (bool success, Exception error) Unzip(string zipFileName, string unzipPath)
       {
       try {
-            string folderName = Path.GetFileNameWithoutExtension(zipFileName);
+            string folderName = unzipPath; // the target is cleared, so files already there don't stop the extraction
             if (Directory.Exists(folderName)) {
               Directory.Delete(folderName, true);
               }

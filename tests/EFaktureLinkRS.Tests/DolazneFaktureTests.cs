@@ -28,7 +28,16 @@ namespace EFaktureLinkRS.Tests
             // The main window's "Dolazne fakture" button opens the screen; the screen's own button asks for the period and PIB
             radni.NaEkranu(() => { ((Button)radni.Meni.Controls.Cast<Control>().First(c => c.Text == "Dolazne fakture")).PerformClick(); return true; });
             DolazneFakture ekran = Cekaj(() => Application.OpenForms.OfType<DolazneFakture>().FirstOrDefault(), "the incoming-invoice screen");
-            ekran.BeginInvoke(new Action(((Button)ekran.Controls["DolFaktButton"]).PerformClick));
+            Button dugme = (Button)ekran.Controls["DolFaktButton"];
+            string pocetnaPoruka = radni.NaEkranu(() => ekran.Controls["label1"].Text);
+            // Cancel in the period dialog starts no sync
+            ekran.BeginInvoke(new Action(dugme.PerformClick));
+            SinhronizacijaOdDo odustao = Cekaj(() => Application.OpenForms.OfType<SinhronizacijaOdDo>().FirstOrDefault(f => f.Visible), "the period and PIB dialog");
+            radni.NaEkranu(() => odustao.DialogResult = DialogResult.Cancel);
+            Assert.Equal(pocetnaPoruka, radni.NaEkranu(() => ekran.Controls["label1"].Text));
+            Assert.True(radni.NaEkranu(() => dugme.Enabled));
+
+            ekran.BeginInvoke(new Action(dugme.PerformClick));
             SinhronizacijaOdDo dijalog = Cekaj(() => Application.OpenForms.OfType<SinhronizacijaOdDo>().FirstOrDefault(f => f.Visible), "the period and PIB dialog");
             radni.NaEkranu(() =>
             {

@@ -26,7 +26,9 @@ namespace EFaktureLinkRS.Tests
 
             radni.Posalji("ino-status.ino", Komanda("101010101", "STATUS", "\"eOtpId\": \"" + eOtpId + "\""));
 
-            Assert.Contains("EOTP_ID: " + eOtpId, radni.CekajOut("ino-status", "STATUS OTP:"));
+            string izvestaj = radni.CekajOut("ino-status", "STATUS OTP:");
+            Assert.Contains("EOTP_ID: " + eOtpId, izvestaj);
+            Assert.Contains("PORUKA: OK{\"EOtpId\":\"" + eOtpId + "\"}", izvestaj);
         }
 
         [Fact]

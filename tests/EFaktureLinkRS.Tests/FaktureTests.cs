@@ -32,6 +32,20 @@ namespace EFaktureLinkRS.Tests
         }
 
         [Fact]
+        public void Txt_invoice_units_without_a_code_are_taken_from_the_local_unit()
+        {
+            // "M" is the month (MTR is "m"); a unit no pattern names, such as an international code, stays as given
+            string faktura = radni.Primer("faktura.txt").Replace("F-2026-001", "F-T-3")
+                .Replace("10; kom; H87;", "10; M; ;").Replace("5; kom; H87;", "5; XBX; ;");
+            radni.Posalji("jedinice.txt", faktura);
+
+            Assert.Contains("STATUS: OK", radni.CekajOut("jedinice", "BROJ FAKTURE: F-T-3"));
+            string xml = File.ReadAllText(radni.Putanja("arhiva", "izlazni", "101010101", "xml", "F-T-3.xml"));
+            Assert.Contains("<cbc:InvoicedQuantity unitCode=\"MON\">10</cbc:InvoicedQuantity>", xml);
+            Assert.Contains("<cbc:InvoicedQuantity unitCode=\"XBX\">5</cbc:InvoicedQuantity>", xml);
+        }
+
+        [Fact]
         public void Txt_invoice_without_buyer_reports_the_SEF_error_and_the_delivery_note_error()
         {
             string faktura = string.Join("\n", radni.Primer("faktura.txt").Split('\n').Where(l => !l.StartsWith("KUPAC;"))).Replace("F-2026-001", "F-T-2");

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace EFaktureLinkRS.Tests
@@ -31,11 +32,17 @@ namespace EFaktureLinkRS.Tests
         {
             string otp = radni.Primer("otpremnica.otp").Replace("OTP-2026-100", "OTP-T-2");
             otp = otp.Substring(0, otp.IndexOf("PREVOZNIK; P1")) + "PREVOZNIK;\n" + otp.Substring(otp.IndexOf("KONTAKT PREVOZNIKA"));
+            // A good one sent just before: each report shows its own document's status, not the day's latest
+            radni.Posalji("pre-neispravne.otp", radni.Primer("otpremnica.otp").Replace("OTP-2026-100", "OTP-T-3"));
+            Thread.Sleep(1200);
             radni.Posalji("bez-prevoznika.otp", otp);
 
             string izvestaj = radni.CekajOut("bez-prevoznika", "Validation Messages:");
             Assert.Contains("[Error] CarrierParty", izvestaj);
             Assert.Contains("DespatchAdviceFailed", izvestaj);
+            string ispravna = radni.CekajOut("pre-neispravne", "STATUS OTP:");
+            Assert.Contains("STATUS OTP: Sent", ispravna);
+            Assert.DoesNotContain("Validation Messages:", ispravna);
         }
     }
 }

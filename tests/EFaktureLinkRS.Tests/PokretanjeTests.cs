@@ -57,6 +57,13 @@ namespace EFaktureLinkRS.Tests
             string[] linije = Log.Citanje_korisnika("test");
             Assert.Equal("jelena", Log.Koji_je_korisnik("2", linije));
             Assert.False(File.Exists(radni.Putanja("admin", "glfmu32.dll")));
+
+            // A damaged key file leaves the users file as it is
+            byte[] sifrovano = File.ReadAllBytes(radni.Putanja("admin", "glfmu32.dl_"));
+            File.WriteAllText(radni.Putanja("kljuc", "kljuc.key"), "KRATAK\n");
+            Log.Zapisi_korisnike("novi\nlozinka3", "test");
+            Assert.Equal(sifrovano, File.ReadAllBytes(radni.Putanja("admin", "glfmu32.dl_")));
+            Assert.False(File.Exists(radni.Putanja("admin", "glfmu32.dll")));
         }
 
         [Fact]
@@ -69,9 +76,14 @@ namespace EFaktureLinkRS.Tests
 
             var zipovano = await ZipHelpers.CreateEntryFromAnyAsync(izvor, zip);
             var raspakovano = ZipHelpers.Unzip(zip, radni.Putanja("zip", "cilj"));
+            // Again into the target that holds the files; a folder of the working directory named like the zip stays
+            Directory.CreateDirectory("arhiva");
+            var ponovo = ZipHelpers.Unzip(zip, radni.Putanja("zip", "cilj"));
 
             Assert.True(zipovano.success, zipovano.error?.Message);
             Assert.True(raspakovano.success, raspakovano.error?.Message);
+            Assert.True(ponovo.success, ponovo.error?.Message);
+            Assert.True(Directory.Exists("arhiva"));
             Assert.Equal("sadrzaj", File.ReadAllText(radni.Putanja("zip", "cilj", "pod", "a.txt")));
         }
     }

@@ -9,6 +9,7 @@
 using EFaktureLinkRS.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -79,9 +80,9 @@ namespace EFaktureLinkRS.Parsers
                                 // "1.240,50" becomes "1240.50". A token that fails to parse leaves
                                 // 0 in that field instead of stopping the parse. For "120,00 2,00
                                 // 240,00" the result is price 120, quantity 2 and total 240.
-                                decimal.TryParse(parts[0].Replace(".", "").Replace(",", "."), out decimal price);
-                                decimal.TryParse(parts[1].Replace(".", "").Replace(",", "."), out decimal quantity);
-                                decimal.TryParse(parts[2].Replace(".", "").Replace(",", "."), out decimal total);
+                                decimal.TryParse(parts[0].Replace(".", "").Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal price);
+                                decimal.TryParse(parts[1].Replace(".", "").Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal quantity);
+                                decimal.TryParse(parts[2].Replace(".", "").Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal total);
 
                                 journal.Items.Add(new Item
                                 {
@@ -103,13 +104,13 @@ namespace EFaktureLinkRS.Parsers
                 journal.TotalAmount = decimal.Parse(lines
                     .LastOrDefault(line => line.Contains("Ukupan iznos:"))
                     .Split(':')[1]
-                    .Trim());
+                    .Trim().Replace(".", "").Replace(",", "."), CultureInfo.InvariantCulture);
 
                 // Parsiranje ukupnog poreza
                 journal.TaxAmount = decimal.Parse(lines
                     .LastOrDefault(line => line.Contains("Ukupan iznos poreza:"))
                     .Split(':')[1]
-                    .Trim());
+                    .Trim().Replace(".", "").Replace(",", "."), CultureInfo.InvariantCulture);
 
                 return journal;
             }
