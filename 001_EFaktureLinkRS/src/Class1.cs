@@ -228,7 +228,7 @@ namespace EFaktureLinkRS
         #endregion
 
         #region Fakture
-        public static void КreiranjeXMLeFakturaFajlova(NotifyIcon notifyIcon1, string IDlogovanja, bool rucno, string fileName)
+        public static void KreiranjeXMLeFakturaFajlova(NotifyIcon notifyIcon1, string IDlogovanja, bool rucno, string fileName)
         {
             Log.Upis_u_log("Obrada fakture: " + fileName, IDlogovanja);
             FakturaTXT faktura;

@@ -91,7 +91,7 @@ namespace EFaktureLinkRS
             
             if (fileInfo.Extension.Contains(".txt")||fileInfo.Extension.Contains(".TXT"))
             {
-                Class1.КreiranjeXMLeFakturaFajlova(notifyIcon1, IDlogovanja, false, fileName);
+                Class1.KreiranjeXMLeFakturaFajlova(notifyIcon1, IDlogovanja, false, fileName);
             }
             else if(fileInfo.Extension.Contains(".PEP") || fileInfo.Extension.Contains(".pep"))
             {
