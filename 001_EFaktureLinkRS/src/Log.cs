@@ -36,54 +36,52 @@ namespace EFaktureLinkRS
         }
         public static void Zapisi_korisnike(string tekst, string korisnik)
         {
-            string key12 = "";
-            string manje1 = GlavniMeni.disk;
+            string key = "";
 
             try
             {
                 //Dekripcija dll-a sa korisnicima
-                string outFile1Write3 =  "..\\admin\\glfmu32.dl_";
-                string inFile1Write3 =  "..\\admin\\glfmu32.dll";
-                TextReader kljuc23AA3 = new StreamReader("..\\kljuc\\kljuc.key");
-                string p23KAA23Keys3 = kljuc23AA3.ReadLine();
-                kljuc23AA3.Close();
+                string encryptedFile =  "..\\admin\\glfmu32.dl_";
+                string decryptedFile =  "..\\admin\\glfmu32.dll";
+                TextReader kljucReader = new StreamReader("..\\kljuc\\kljuc.key");
+                string kljucLinija = kljucReader.ReadLine();
+                kljucReader.Close();
 
-                string temString1 = "";
-                temString1 = p23KAA23Keys3.Substring(7, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(34, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(105, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(21, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(43, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(69, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(93, 1);
-                key12 = key12 + temString1;
-                temString1 = p23KAA23Keys3.Substring(77, 1);
-                key12 = key12 + temString1;
+                string temString = "";
+                temString = kljucLinija.Substring(7, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(34, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(105, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(21, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(43, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(69, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(93, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(77, 1);
+                key = key + temString;
 
-                using (StreamReader streamReader11 = new StreamReader(outFile1Write3, true))
+                using (StreamReader streamReader = new StreamReader(encryptedFile, true))
                 {
-                    if (streamReader11 != null)
+                    if (streamReader != null)
                     {
-                        Class1.DecryptFile(outFile1Write3, inFile1Write3, key12);
+                        Class1.DecryptFile(encryptedFile, decryptedFile, key);
                         Log.Upis_u_log("promena podataka za korisnike", korisnik);
-                        kljuc23AA3.Close();
+                        kljucReader.Close();
                     }
-                    streamReader11.Close();
+                    streamReader.Close();
                 }
             }
             catch
             {
                 DateTime currDate = DateTime.Now;
-                string dateStampss = string.Format("{0:yyyyMMddHHmmss}", currDate);
                 string izvString = currDate.ToString() + " " + korisnik + " fajl sa kljucem je ostecen ili obrisan";
                 Log.Upis_u_log(izvString, korisnik);
-                if (key12.Length < 8)
+                if (key.Length < 8)
                 {
                     return; // without the whole key the users file is left as it is
                 }
@@ -91,10 +89,10 @@ namespace EFaktureLinkRS
             }
 
             // Brise stari dll
-            string iFile1Write3 = "..\\admin\\glfmu32.dll";
+            string oldUsersFile = "..\\admin\\glfmu32.dll";
             try
             {
-                File.Delete(iFile1Write3);
+                File.Delete(oldUsersFile);
             }
             catch
             {
@@ -102,7 +100,7 @@ namespace EFaktureLinkRS
                 System.Threading.Thread.Sleep(300);
                 try
                 {
-                    File.Delete(iFile1Write3);
+                    File.Delete(oldUsersFile);
                 }
                 catch (Exception)
                 {
@@ -110,24 +108,24 @@ namespace EFaktureLinkRS
                 }
 
             }
-            using (System.IO.StreamWriter outFile1Wr = new System.IO.StreamWriter("..\\admin\\glfmu32.dll", true))
+            using (System.IO.StreamWriter outFile = new System.IO.StreamWriter("..\\admin\\glfmu32.dll", true))
             {
                 string izvString = tekst;
-                outFile1Wr.WriteLine(izvString);
+                outFile.WriteLine(izvString);
             }
 
 
             //Enkripcija dll-a sa korisnicima
 
-            string infile17LL1Write3 = "..\\admin\\glfmu32.dll";
-            string outfile17LL1Write3 =  "..\\admin\\glfmu32.dl_";
+            string usersFile = "..\\admin\\glfmu32.dll";
+            string encryptedUsersFile =  "..\\admin\\glfmu32.dl_";
 
-            Class1.EncryptFile(infile17LL1Write3, outfile17LL1Write3, key12);
+            Class1.EncryptFile(usersFile, encryptedUsersFile, key);
 
-            string iFile17LL1Write3 = "..\\admin\\glfmu32.dll";
+            string plainUsersFile = "..\\admin\\glfmu32.dll";
             try
             {
-                File.Delete(iFile17LL1Write3);
+                File.Delete(plainUsersFile);
             }
             catch
             {
@@ -135,7 +133,7 @@ namespace EFaktureLinkRS
                 System.Threading.Thread.Sleep(300);
                 try
                 {
-                    File.Delete(iFile17LL1Write3);
+                    File.Delete(plainUsersFile);
                 }
                 catch (Exception)
                 {
@@ -149,44 +147,43 @@ namespace EFaktureLinkRS
         {
 
             string[] lines = null;
-            string key12 = "";
-            string manje1 = GlavniMeni.disk;
+            string key = "";
 
             try
             {
                 //Dekripcija dll-a sa korisnicima
-                string outFile1 =  "..\\admin\\glfmu32.dl_";
-                string inFile1 =  "..\\admin\\glfmu32.dll";
-                TextReader kljuc23 = new StreamReader("..\\kljuc\\kljuc.key");
-                string p23KAA23Keys = kljuc23.ReadLine();
-                kljuc23.Close();
+                string encryptedFile =  "..\\admin\\glfmu32.dl_";
+                string decryptedFile =  "..\\admin\\glfmu32.dll";
+                TextReader kljucReader = new StreamReader("..\\kljuc\\kljuc.key");
+                string kljucLinija = kljucReader.ReadLine();
+                kljucReader.Close();
 
                 string temString = "";
-                temString = p23KAA23Keys.Substring(7, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(34, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(105, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(21, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(43, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(69, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(93, 1);
-                key12 = key12 + temString;
-                temString = p23KAA23Keys.Substring(77, 1);
-                key12 = key12 + temString;
+                temString = kljucLinija.Substring(7, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(34, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(105, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(21, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(43, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(69, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(93, 1);
+                key = key + temString;
+                temString = kljucLinija.Substring(77, 1);
+                key = key + temString;
 
-                using (StreamReader streamReader1 = new StreamReader(outFile1, true))
+                using (StreamReader streamReader1 = new StreamReader(encryptedFile, true))
                 {
                     if (streamReader1 != null)
                     {
-                        Class1.DecryptFile(outFile1, inFile1, key12);
+                        Class1.DecryptFile(encryptedFile, decryptedFile, key);
                     }
                     streamReader1.Close();
-                    kljuc23.Close();
+                    kljucReader.Close();
                 }
             }
             catch
@@ -194,7 +191,6 @@ namespace EFaktureLinkRS
                 using (System.IO.StreamWriter outFile = new System.IO.StreamWriter("..\\log\\efakture-link-rs.log", true))
                 {
                     DateTime currDate = DateTime.Now;
-                    string dateStamp = string.Format("{0:yyyyMMddHHmmss}", currDate);
                     string izvString = currDate.ToString() + " " + korisnik + " fajl sa kljucem je ostecen ili obrisan";
                     outFile.WriteLine(izvString);
                 }
@@ -202,8 +198,6 @@ namespace EFaktureLinkRS
 
             using (StreamReader streamReader = new StreamReader( "..\\admin\\glfmu32.dll", true))
             {
-                DateTime currDate = DateTime.Now;
-                string dateStamp = string.Format("{0:yyyyMMddHHmmss}", currDate);
                 lines = File.ReadAllLines( "..\\admin\\glfmu32.dll");
             }
 
@@ -232,23 +226,21 @@ namespace EFaktureLinkRS
 
         public static void Upis_u_log(string tekst, string userName)
         {
-            string manje = GlavniMeni.disk;
             try
             {
                 // The log up to yesterday is archived before today's first entry is written
-                DateTime today;
-                today = DateTime.Now;
-                today = today.AddDays(-1);
-                string waterFile = ("..\\log\\efakture-link-rs" + "--" + today.Day.ToString() + "-" + today.Month.ToString() + "-" + today.Year.ToString() + ".log");
-                if (!File.Exists(waterFile) && File.Exists("..\\log\\efakture-link-rs.log") && File.GetLastWriteTime("..\\log\\efakture-link-rs.log").Date < DateTime.Today)
+                DateTime yesterday;
+                yesterday = DateTime.Now;
+                yesterday = yesterday.AddDays(-1);
+                string archivedLogFile = "..\\log\\efakture-link-rs" + "--" + yesterday.Day.ToString() + "-" + yesterday.Month.ToString() + "-" + yesterday.Year.ToString() + ".log";
+                if (!File.Exists(archivedLogFile) && File.Exists("..\\log\\efakture-link-rs.log") && File.GetLastWriteTime("..\\log\\efakture-link-rs.log").Date < DateTime.Today)
                 {
-                    File.Copy( "..\\log\\efakture-link-rs.log", waterFile);
+                    File.Copy( "..\\log\\efakture-link-rs.log", archivedLogFile);
                     File.Delete( "..\\log\\efakture-link-rs.log");
                 }
                 using (System.IO.StreamWriter outFile = new System.IO.StreamWriter("..\\log\\efakture-link-rs.log", true))
                 {
                     DateTime currDate = DateTime.Now;
-                    string dateStamp = string.Format("{0:yyyyMMddHHmmss}", currDate);
                     string izvString = currDate.ToString() + " " + userName + " " + tekst;
                     outFile.WriteLine(izvString);
                     outFile.Close();
@@ -265,41 +257,40 @@ namespace EFaktureLinkRS
 
         public static bool Ima_ga_u_logu(string ime_i_prezime_za_stampu, string brkzs)
         {
-            string key12 = "";
+            string key = "";
             bool kanc = false;
             int brojac = 0;
-            string manje = GlavniMeni.disk;
             //Dekripcija cryptosw.lo_
             try
             {
-                string outFile1W =  "..\\log\\cryptosw.lo_";
-                string inFile1 =  "..\\log\\efakture-link-rs.log";
-                TextReader kljuc22 = new StreamReader( "..\\kljuc\\kljuc.key");
+                string encryptedFile =  "..\\log\\cryptosw.lo_";
+                string decryptedFile =  "..\\log\\efakture-link-rs.log";
+                TextReader kljucReader = new StreamReader( "..\\kljuc\\kljuc.key");
 
-                string p = kljuc22.ReadLine();
-                kljuc22.Close();
+                string kljucLinija = kljucReader.ReadLine();
+                kljucReader.Close();
                 string temp = "";
 
-                temp = p.Substring(7, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(34, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(105, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(21, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(43, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(69, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(93, 1);
-                key12 = key12 + temp;
-                temp = p.Substring(77, 1);
-                key12 = key12 + temp;
+                temp = kljucLinija.Substring(7, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(34, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(105, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(21, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(43, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(69, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(93, 1);
+                key = key + temp;
+                temp = kljucLinija.Substring(77, 1);
+                key = key + temp;
 
 
-                Class1.DecryptFile(outFile1W, inFile1, key12);
-                kljuc22.Close();
+                Class1.DecryptFile(encryptedFile, decryptedFile, key);
+                kljucReader.Close();
                 string iFile = "..\\log\\cryptosw.lo_";
                 try
                 {
@@ -325,7 +316,6 @@ namespace EFaktureLinkRS
                 using (System.IO.StreamWriter outFile = new System.IO.StreamWriter("..\\log\\efakture-link-rs.log", true))
                 {
                     DateTime currDate = DateTime.Now;
-                    string dateStamp = string.Format("{0:yyyyMMddHHmmss}", currDate);
                     string userName = Environment.GetEnvironmentVariable("username");
                     string izvString = currDate.ToString() + " " + userName + " fajl sa kljucem je ostecen ili obrisan";
                     outFile.WriteLine(izvString);
@@ -336,8 +326,6 @@ namespace EFaktureLinkRS
 
             using (StreamReader fileLog = new StreamReader("..\\log\\efakture-link-rs.log", true))
             {
-                DateTime currDate = DateTime.Now;
-                string dateStamp = string.Format("{0:yyyyMMddHHmmss}", currDate);
                 string contLog = "";
                 brojac = 0;
                 while ((contLog = fileLog.ReadLine()) != null)
@@ -356,15 +344,15 @@ namespace EFaktureLinkRS
             }
 
             //Enkripcija cryptosw.lo_
-            string infile17LL1Write3 =  "..\\log\\efakture-link-rs.log";
-            string outfile17LL1Write3 =  "..\\log\\cryptosw.lo_";
+            string logFile =  "..\\log\\efakture-link-rs.log";
+            string encryptedLogFile =  "..\\log\\cryptosw.lo_";
 
-            Class1.EncryptFile(infile17LL1Write3, outfile17LL1Write3, key12);
+            Class1.EncryptFile(logFile, encryptedLogFile, key);
 
-            string iFile17LL1Write3 =  "..\\log\\efakture-link-rs.log";
+            string plainLogFile =  "..\\log\\efakture-link-rs.log";
             try
             {
-                File.Delete(iFile17LL1Write3);
+                File.Delete(plainLogFile);
             }
             catch
             {
@@ -372,7 +360,7 @@ namespace EFaktureLinkRS
                 System.Threading.Thread.Sleep(300);
                 try
                 {
-                    File.Delete(iFile17LL1Write3);
+                    File.Delete(plainLogFile);
 
                 }
                 catch (Exception)
