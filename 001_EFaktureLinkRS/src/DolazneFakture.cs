@@ -45,15 +45,7 @@ namespace EFaktureLinkRS
         {
             DateTime startDate;
             DateTime endDate;
-            List<string> lparneFirme = new List<string>();
-            for (int idf = 0; idf < Class1.ListaParametara.Count; idf++)
-            {
-                lparneFirme.Add(Class1.ListaParametara[idf].PIB);
-            }
-            ComboBox comboPIB = new ComboBox { DataSource = lparneFirme, Location = new Point(10, 70) };
-            Button okButton = new Button { Text = "OK", Size = new Size(50, 30), DialogResult = DialogResult.OK, Location = new Point(100, 100) };
-
-            string pib = ""; ;
+            string pib = "";
             using (var inputForm = new SinhronizacijaOdDo())
             {
                 inputForm.StartPosition = FormStartPosition.CenterScreen;
@@ -61,8 +53,8 @@ namespace EFaktureLinkRS
                 // Check if the user clicked OK and has entered a value
                 if (result == DialogResult.OK)
                 {
-                    startDate = (DateTime)inputForm.startDate.Value;
-                    endDate = (DateTime)inputForm.endDate.Value;
+                    startDate = inputForm.startDate.Value;
+                    endDate = inputForm.endDate.Value;
                     pib = inputForm.comboPIB.SelectedItem.ToString();
                     if (startDate.CompareTo(endDate)>0)
                     {
@@ -130,9 +122,9 @@ namespace EFaktureLinkRS
                 {
                     string url = "https://api.example.com/data";
                     var response = await httpClient.GetStringAsync(url);
-                    // Step 2: Deserialize the JSON data
+                    // Deserialize the JSON data
                     MyApiData[] apiData = JsonConvert.DeserializeObject<MyApiData[]>(response);
-                    // Step 3: Add the retrieved data to the DataTable
+                    // Add the retrieved data to the DataTable
                     foreach (var data in apiData)
                     {
                         dolazneFaktureTable.Rows.Add(data.Id, data.Name);
@@ -374,7 +366,6 @@ namespace EFaktureLinkRS
                     {
                         up = true;
                         InvoiceIDs kljucevi = JsonConvert.DeserializeObject<InvoiceIDs>(response.Content);
-                        string disk = GlavniMeni.disk;
                         outfilepath = "..\\arhiva\\izlazni\\" + faktura.FirmAPIB;
                         if (!Directory.Exists(outfilepath))
                         {
@@ -774,7 +765,6 @@ namespace EFaktureLinkRS
                     }
                     else if (power == 0 || power == 1)
                     {
-                        string disk = GlavniMeni.disk;
                         string rezultatLoga = "..\\prihvat\\infoopristiglimfakturama.txt";
                         Log.Upis_u_log(rezultatLoga, "Dolazne fakture modul");
                         using (StreamWriter sw = File.AppendText(rezultatLoga))
@@ -863,7 +853,6 @@ namespace EFaktureLinkRS
                     {
                         up = true;
                         InvoiceIDs kljucevi = JsonConvert.DeserializeObject<InvoiceIDs>(response.Content);
-                        string disk = GlavniMeni.disk;
                         outfilepath = "..\\arhiva\\ulazni\\" + faktura.FirmAPIB;
                         if (!Directory.Exists(outfilepath))
                         {
@@ -1286,7 +1275,6 @@ namespace EFaktureLinkRS
                     }
                     else if (power == 0 || power == 1)
                     {
-                        string disk = GlavniMeni.disk;
                         string rezultatLoga = "..\\prihvat\\infoopristiglimfakturama.txt";
                         Log.Upis_u_log(rezultatLoga, "Dolazne fakture modul");
                         using (StreamWriter sw = File.AppendText(rezultatLoga))
@@ -1392,7 +1380,6 @@ namespace EFaktureLinkRS
                     }
                 }
 
-                string disk = GlavniMeni.disk;       
                 for (int j = 0; j < nove.Count; j++)
                 {
                     var klient = new RestClient("https://demoefaktura.mfin.gov.rs/api/publicApi/purchase-invoice/xml?invoiceId=" + nove[j].ToString());
@@ -1614,7 +1601,6 @@ namespace EFaktureLinkRS
                         }
                     }
                     #endregion
-                    string disk = GlavniMeni.disk;
                     for (int i = 0; i < listaSaSajta.Count; i++)
                     {
                         var klientFaktura = new RestClient("https://demoefaktura.mfin.gov.rs/api/publicApi/purchase-invoice/xml?invoiceId=" + listaSaSajta[i].PurchaseInvoiceId);
@@ -2031,7 +2017,6 @@ namespace EFaktureLinkRS
                 }
                 else if (power == 0 || power == 1)
                 {
-                    string disk = GlavniMeni.disk;
                     string rezultatLoga = "..\\prihvat\\infoopristiglimfakturama.txt";
                     Log.Upis_u_log(rezultatLoga, "Dolazne fakture modul");
                     using (StreamWriter sw = File.AppendText(rezultatLoga))

@@ -8,8 +8,6 @@ namespace EFaktureLinkRS
     // Glavni prozor: prati folder ..\slanje, ikonica u traci, dugme za dolazne fakture
     public class GlavniMeni : Form
     {
-        public static string disk = Path.GetPathRoot(Directory.GetCurrentDirectory());
-
         private NotifyIcon notifyIcon1;
         private Label statusLabel;
         private Button dolazneFaktureButton;
