@@ -11,7 +11,7 @@ namespace EFaktureLinkRS
          string barKod, string nazivArtikla, string opisJediniceMereDomaci,
          string opisJediniceMereMedjunarodni, string kolicina,
          string vrednostArtiklaPreOdbitkaRabata, string iznosRabata,
-         string vrednostArtiklaPoOdbitkuRabata, string cenaArtiklaPoPdbitkuRabataBezPDV, string poreskaStopa,
+         string vrednostArtiklaPoOdbitkuRabata, string cenaArtiklaPoOdbitkuRabataBezPDV, string poreskaStopa,
          string iznosPoreza, string ukupnaCenaSaRabatomIPDV, string jedinicnaCenaSaRabatomIPDV
             , string poreskaKategorijaArtikla, string poreskaKategorijaSifraOsnova,
             string kataloskaOznaka,
@@ -26,15 +26,15 @@ namespace EFaktureLinkRS
             string zadataJedinicaMere = opisJediniceMereDomaci;
             OpisJediniceMereDomaci = zadataJedinicaMere; // a unit none of the patterns below names (e.g. an international code) stays as given
             opisJediniceMereDomaci = opisJediniceMereDomaci.ToLowerInvariant();
-            if (((opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("g") >= 0) || (opisJediniceMereDomaci.IndexOf("gr") >= 0)))
+            if ((opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("g") >= 0) || (opisJediniceMereDomaci.IndexOf("gr") >= 0))
             {
                 OpisJediniceMereDomaci = "GRM";
             }
-            if ((opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("m") >= 0))
+            if (opisJediniceMereDomaci.Length == 1 && opisJediniceMereDomaci.IndexOf("m") >= 0)
             {
                 OpisJediniceMereDomaci = "MTR";
             }
-            if ((zadataJedinicaMere.Length == 1 && zadataJedinicaMere.IndexOf("M") >= 0))
+            if (zadataJedinicaMere.Length == 1 && zadataJedinicaMere.IndexOf("M") >= 0)
             {
                 OpisJediniceMereDomaci = "MON";
             }
@@ -127,7 +127,7 @@ namespace EFaktureLinkRS
             VrednostArtiklaPreOdbitkaRabata = vrednostArtiklaPreOdbitkaRabata;
             IznosRabata = iznosRabata;
             VrednostArtiklaPoOdbitkuRabata = vrednostArtiklaPoOdbitkuRabata;
-            CenaArtiklaPoOdbitkuRabataBezPDV = cenaArtiklaPoPdbitkuRabataBezPDV;
+            CenaArtiklaPoOdbitkuRabataBezPDV = cenaArtiklaPoOdbitkuRabataBezPDV;
             PoreskaStopa = poreskaStopa;
             IznosPoreza = iznosPoreza;
             UkupnaCenaSaRabatomIPDV = ukupnaCenaSaRabatomIPDV;

@@ -1036,7 +1036,7 @@ namespace EFaktureLinkRS
                 Log.Upis_u_log("STATUS: " + response1.StatusCode.ToString(), "API POZIV EOTP: ");
 
                 string strError = response1.StatusCode.ToString() ?? "";
-                if ((response1.StatusCode.ToString()).IndexOf("GatewayTimeout") >= 0)
+                if (response1.StatusCode.ToString().IndexOf("GatewayTimeout") >= 0)
                 {
                     outputFile.WriteLine("PORUKA: " + $"Sistem E Faktura RS trenutno nedostupan! Greska 504");
                     Log.Upis_u_log("PORUKA: " + $"Sistem E Faktura RS trenutno nedostupan! Greska 504", $"KONEKCIJA:");
@@ -1245,7 +1245,7 @@ namespace EFaktureLinkRS
                 Log.Upis_u_log("STATUS: " + response1.StatusCode.ToString(), "API POZIV EOTP: ");
 
                 string strError = response1.StatusCode.ToString() ?? "";
-                if ((response1.StatusCode.ToString()).IndexOf("GatewayTimeout") >= 0)
+                if (response1.StatusCode.ToString().IndexOf("GatewayTimeout") >= 0)
                 {
                     outputFile.WriteLine("PORUKA: " + $"Sistem E Faktura RS trenutno nedostupan! Greska 504");
                     Log.Upis_u_log("PORUKA: " + $"Sistem E Faktura RS trenutno nedostupan! Greska 504", $"KONEKCIJA:");
@@ -1658,7 +1658,7 @@ namespace EFaktureLinkRS
                             }
                             else
                             {
-                                sourceName = (eotpId + ".json");
+                                sourceName = eotpId + ".json";
                             }
                             
                             outFileLogEOtpremnicaXML("Status proveren.", sourceName, response, content, isProd ? "PRODUKCIJA" : "DEMO", content, eotpId, vrstaZahteva);
@@ -1681,7 +1681,7 @@ namespace EFaktureLinkRS
                         }
                         else
                         {
-                            sourceName = (eotpId + ".json");
+                            sourceName = eotpId + ".json";
                         }
                         
                         string notFoundContent = "{\"status\":\"NotFound\",\"message\":\"Document not found\"}";

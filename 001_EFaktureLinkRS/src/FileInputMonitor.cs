@@ -52,11 +52,11 @@ namespace EFaktureLinkRS
                 Log.Upis_u_log("Fajl " + p + " nije TXT-IN-ZEP-PEP-EPP-OTP fajl i nije procesuiran!", "File Monitoring Sistem: ");
                 return;
             }
-            if ((p.Substring(loc)).Contains("txt") || (p.Substring(loc)).Contains("TXT"))
+            if (p.Substring(loc).Contains("txt") || p.Substring(loc).Contains("TXT"))
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("ino") || (p.Substring(loc)).Contains("INO"))
+            else if (p.Substring(loc).Contains("ino") || p.Substring(loc).Contains("INO"))
             {
                 ProcessFile(p, notifyIcon1);
             }
@@ -64,19 +64,19 @@ namespace EFaktureLinkRS
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("pep") || (p.Substring(loc)).Contains("PEP"))
+            else if (p.Substring(loc).Contains("pep") || p.Substring(loc).Contains("PEP"))
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("zep") || (p.Substring(loc)).Contains("ZEP"))
+            else if (p.Substring(loc).Contains("zep") || p.Substring(loc).Contains("ZEP"))
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("epp") || (p.Substring(loc)).Contains("EPP"))
+            else if (p.Substring(loc).Contains("epp") || p.Substring(loc).Contains("EPP"))
             {
                 ProcessFile(p, notifyIcon1);
             }
-            else if ((p.Substring(loc)).Contains("otp") || (p.Substring(loc)).Contains("OTP"))
+            else if (p.Substring(loc).Contains("otp") || p.Substring(loc).Contains("OTP"))
             {
                 ProcessFile(p, notifyIcon1);
             }

@@ -52,11 +52,11 @@ namespace EFaktureLinkRS
                     return null;
                 }
                 var matchingItems = items.Children()
-                    .Where(item => (item["requestId"])?.ToString() == requestId)
+                    .Where(item => item["requestId"]?.ToString() == requestId)
                     .OrderByDescending(item =>
                     {
                         DateTime eventDate;
-                        if (DateTime.TryParse((item["date"])?.ToString(), out eventDate))
+                        if (DateTime.TryParse(item["date"]?.ToString(), out eventDate))
                             return eventDate;
                         return DateTime.MinValue;
                     })
@@ -68,10 +68,10 @@ namespace EFaktureLinkRS
                 }
                 var latestItem = matchingItems.First();
                 string documentId = latestItem["data"]?["documentId"]?.ToString();
-                string eventId = (latestItem["id"])?.ToString();
-                string eventType = (latestItem["type"])?.ToString();
+                string eventId = latestItem["id"]?.ToString();
+                string eventType = latestItem["type"]?.ToString();
                 string eventStatus = latestItem["data"]?["status"]?.ToString();
-                string eventDate2 = (latestItem["date"])?.ToString();
+                string eventDate2 = latestItem["date"]?.ToString();
                 Log.Upis_u_log($"FindLatestEventByRequestId: Found {matchingItems.Count} event(s) for requestId={requestId}", "DEBUG STATUS: ");
                 Log.Upis_u_log($"Latest event: eventId={eventId}, documentId={documentId}, type={eventType}, status={eventStatus}, date={eventDate2}", "DEBUG STATUS: ");
                 return !string.IsNullOrEmpty(documentId) ? documentId : eventId;

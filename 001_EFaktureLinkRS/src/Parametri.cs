@@ -15,10 +15,10 @@ namespace EFaktureLinkRS
             BrojDanaZaSinhronizacijuOdlaznih = brojDanaZaSinhronizacijuOdlaznih ?? throw new ArgumentNullException("brojDanaZaSinhronizacijuOdlaznih");
             LicencaDo = licencaDo ?? throw new ArgumentNullException("licencaDo");
             Okruzenje = okruzenje ?? throw new ArgumentNullException("okruzenje");
-            Barkod = barkod & barkod;
+            Barkod = barkod;
             VatPeriod = (vatPeriod.Length > 0) ? vatPeriod : "";
-            KatOznaka = katOznaka & katOznaka;
-            LicObavestenje = licObavestenje & licObavestenje;
+            KatOznaka = katOznaka;
+            LicObavestenje = licObavestenje;
             LicencaBool = licBool;
             DuzinaNazivaArtikla = duzinaNazivaArtikla;
         }

@@ -57,13 +57,13 @@ namespace EFaktureLinkRS
         public PurchaseInvoices[] AddPurchaseInvoice(string json)
         {
             List<PurchaseInvoices> purchaseInvoiceList = JsonConvert.DeserializeObject<List<PurchaseInvoices>>(json);
-            PurchaseInvoices[] PurchaseInvoices = new PurchaseInvoices[purchaseInvoiceList.Count];
+            PurchaseInvoices[] purchaseInvoiceArray = new PurchaseInvoices[purchaseInvoiceList.Count];
             int i = 0;
             foreach (PurchaseInvoices purchaseInvoices in purchaseInvoiceList)
             {
-                PurchaseInvoices[i++] = purchaseInvoices;
+                purchaseInvoiceArray[i++] = purchaseInvoices;
             }
-            return PurchaseInvoices;
+            return purchaseInvoiceArray;
         }
     }
 }
