@@ -113,22 +113,22 @@ namespace EFaktureLinkRS
                 if (!string.IsNullOrWhiteSpace(originalDespatchId))
                 {
                     // Zamena prefiksa: "otpremnica" -> "prijemnica", "otp-" -> "PRI-", "otp_" -> "PRI_", "otp/" -> "PRI/"
-                    string upperOriginal = originalDespatchId.ToLower();
+                    string lowerOriginal = originalDespatchId.ToLower();
                     // The long "otpremnica" prefixes are checked before "otp" because
                     // "otpremnica-" also starts with "otp"; reversing the order would never reach
                     // them. Substring(11) is the length of "otpremnica-", Substring(4) that of
                     // "otp-".
-                    if (upperOriginal.StartsWith("otpremnica-"))
+                    if (lowerOriginal.StartsWith("otpremnica-"))
                         receiptAdviceID = "prijemnica-" + originalDespatchId.Substring(11);
-                    else if (upperOriginal.StartsWith("otpremnica_"))
+                    else if (lowerOriginal.StartsWith("otpremnica_"))
                         receiptAdviceID = "prijemnica_" + originalDespatchId.Substring(11);
-                    else if (upperOriginal.StartsWith("otpremnica/"))
+                    else if (lowerOriginal.StartsWith("otpremnica/"))
                         receiptAdviceID = "prijemnica/" + originalDespatchId.Substring(11);
-                    else if (upperOriginal.StartsWith("otp-"))
+                    else if (lowerOriginal.StartsWith("otp-"))
                         receiptAdviceID = "PRI-" + originalDespatchId.Substring(4);
-                    else if (upperOriginal.StartsWith("otp_"))
+                    else if (lowerOriginal.StartsWith("otp_"))
                         receiptAdviceID = "PRI_" + originalDespatchId.Substring(4);
-                    else if (upperOriginal.StartsWith("otp/"))
+                    else if (lowerOriginal.StartsWith("otp/"))
                         receiptAdviceID = "PRI/" + originalDespatchId.Substring(4);
                     else
                         receiptAdviceID = "PRI-" + originalDespatchId; // Fallback
