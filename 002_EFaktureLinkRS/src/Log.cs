@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Reflection.Emit;
 using System.Security.Principal;
 using System.Windows;
@@ -12,17 +11,16 @@ namespace EFakture_Link_RS
     {
     public static void Upis_u_log(string tekst, string userName)
       {
-      string dllPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
       try
         {
         // Rename fajla: the log up to yesterday is archived before today's first entry is written
 
-        DateTime dTime2 = DateTime.Now;
-        dTime2 = dTime2.AddDays(-1);
+        DateTime yesterday = DateTime.Now;
+        yesterday = yesterday.AddDays(-1);
 
         string sourcePath; string destinationPath;
-        sourcePath = "" + @"..\log\efakture-link-rs.log";
-        destinationPath = "" + @"..\log\efakture-link-rs--" + dTime2.Day.ToString() + "-" + dTime2.Month.ToString() + "-" + dTime2.Year.ToString() + ".log";
+        sourcePath = @"..\log\efakture-link-rs.log";
+        destinationPath = @"..\log\efakture-link-rs--" + yesterday.Day.ToString() + "-" + yesterday.Month.ToString() + "-" + yesterday.Year.ToString() + ".log";
 
 
         if (!File.Exists(destinationPath) && File.Exists(sourcePath) && File.GetLastWriteTime(sourcePath).Date < DateTime.Today)
@@ -36,7 +34,6 @@ namespace EFakture_Link_RS
         using (StreamWriter writer = new StreamWriter(@"..\log\efakture-link-rs.log", true))
           {
           DateTime dTime = DateTime.Now;
-          var timestamp = string.Format("{0:yyyyMMddHHmmss}", dTime);
 
 
           string punTekst = dTime.ToString() + " " + userName + " " + tekst;
@@ -49,10 +46,9 @@ namespace EFakture_Link_RS
         }
       catch (Exception ex)
         {
-        using (StreamWriter writer = new StreamWriter(@".\\efakture-link-rs.log", true))
+        using (StreamWriter writer = new StreamWriter(@".\efakture-link-rs.log", true))
           {
           DateTime dTime = DateTime.Now;
-          var timestamp = string.Format("{0:yyyyMMddHHmmss}", dTime);
 
           string punTekst = dTime.ToString() + " " + userName + " " + ex.Message;
           writer.WriteLine(punTekst);
