@@ -9,9 +9,8 @@ namespace EFakture_Link_RS
     {
     public static async Task<(bool success, Exception error)> CreateEntryFromAnyAsync(string sourceName, string zipFileName)
       {
-      return await Task.Run(async () =>
+      return await Task.Run(() =>
       {
-        await Task.Delay(0);
         try
           {
           if (File.GetAttributes(sourceName).HasFlag(FileAttributes.Directory))
@@ -38,9 +37,9 @@ namespace EFakture_Link_RS
     public static (bool success, Exception error) Unzip(string zipFileName, string unzipPath)
       {
       try {
-            string folderName = unzipPath; // the target is cleared, so files already there don't stop the extraction
-            if (Directory.Exists(folderName)) {
-              Directory.Delete(folderName, true);
+            // the target is cleared, so files already there don't stop the extraction
+            if (Directory.Exists(unzipPath)) {
+              Directory.Delete(unzipPath, true);
               }
             ZipFile.ExtractToDirectory(zipFileName, unzipPath);
 
