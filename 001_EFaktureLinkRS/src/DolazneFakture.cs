@@ -160,11 +160,7 @@ namespace EFaktureLinkRS
                     }
                     if (ImaLicence(pib, "sinhronizacija"))
                     {
-                        DateTime izDatum = startDate;
-                        string izDatumString = izDatum.Year.ToString() + "-" + izDatum.Month.ToString() + "-" + izDatum.Day.ToString();
-
                         DateTime danD = startDate;
-                        danD = startDate;
 
                         var rezultat = (e: new string[] { "New", "Seen", "Reminded", "ReNotified", "Received", "Deleted", "Approved", "Rejected", "Cancelled", "Storno", "Unknown" },
                                 srb: new string[] { "Nova", "Pregledana", "Obavesteno", "PredIstekom", "Primljeno", "Obrisano", "Odobreno", "Odbijeno", "Otkazana", "Stornirano", "Nepoznato"},
@@ -245,11 +241,7 @@ namespace EFaktureLinkRS
                     }
                     if (ImaLicence(pib, "sinhronizacija"))
                     {
-                        DateTime izDatum = startDate;
-                        string izDatumString = izDatum.Year.ToString() + "-" + izDatum.Month.ToString() + "-" + izDatum.Day.ToString();
-
                         DateTime danD = startDate;
-                        danD = startDate;
 
                         do
                         {
@@ -1536,7 +1528,6 @@ namespace EFaktureLinkRS
         {
             string okruzenje = Class1.Okruzenje(faktura.FirmAPIB);
             DateTime Vreme = DateTime.Now;
-            string izDatumString = Vreme.Year.ToString() + "-" + Vreme.Month.ToString() + "-" + Vreme.Day.ToString();
             #region Slanje-upita
             var cookieContainer = new CookieContainer();
             bool up = false;
