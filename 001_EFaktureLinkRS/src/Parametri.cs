@@ -18,7 +18,7 @@ namespace EFaktureLinkRS
             Barkod = barkod;
             VatPeriod = (vatPeriod.Length > 0) ? vatPeriod : "";
             KatOznaka = katOznaka;
-            LicObavestenje = licObavestenje;
+            LicObavestenje = licObavestenje & licObavestenje;
             LicencaBool = licBool;
             DuzinaNazivaArtikla = duzinaNazivaArtikla;
         }
